@@ -60,7 +60,7 @@ namespace ifc_photo
                 // so 4000x3000 at 800 becomes 800x600.
                 if (magickImage.Width > maxSize || magickImage.Height > maxSize)
                 {
-                    magickImage.Resize(maxSize, maxSize);
+                    magickImage.Resize((uint)maxSize, (uint)maxSize);
                 }
                 // The bitmap is built before disposal of magickImage, so it does not depend on it.
                 return MagickImageExtensions.ToBitmap(magickImage);

@@ -21,9 +21,7 @@ namespace ifc_photo
         /// </summary>
         public static string GetSettingsPath()
         {
-            string configFile = Path.Combine(
-                        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                        @"BIM Vision\plugins\ifc_photo\", "settings_path.json");
+            string configFile = ConfigFile;
 
             if (File.Exists(configFile))
             {
@@ -48,6 +46,33 @@ namespace ifc_photo
             else
             {
                 return null;
+            }
+        }
+
+        private static string ConfigFile
+        {
+            get
+            {
+                return Path.Combine(
+                        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                        @"BIM Vision\plugins\ifc_photo\", "settings_path.json");
+            }
+        }
+
+        /// <summary>
+        /// Records the settings file under "settingsFilePath", where GetSettingsPath finds it.
+        /// </summary>
+        public static void SaveSettingsPath(string settingsFilePath)
+        {
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
+                var config = new Dictionary<string, string> { { "settingsFilePath", settingsFilePath } };
+                File.WriteAllText(ConfigFile, JsonConvert.SerializeObject(config, Formatting.Indented));
+            }
+            catch (Exception ex)
+            {
+                Logger.LogMessage(MethodBase.GetCurrentMethod().Name + ": " + ex.Message);
             }
         }
 

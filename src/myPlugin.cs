@@ -692,7 +692,7 @@ namespace ifc_photo
                             // exponent form do not match and are left unchanged.
                             Regex cartesianLinesRegex = new Regex(@"#(?<lineNumber>\d+)=IFCCARTESIANPOINT\(\(\s*(?<x>-?\d+\.?\d*),\s*(?<y>-?\d+\.?\d*),\s*(?<z>-?\d+\.?\d*)\s*\)\);", RegexOptions.IgnoreCase);
 
-                            var mm2currentUnit = GetLengthUnitCoefficient(interestLines);
+                            GetLengthUnitCoefficient(interestLines);
 
                             string photoLineNew = cartesianLinesRegex.Replace(photoLine.Trim(), match =>
                             {
