@@ -1,0 +1,70 @@
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace ifc_photo.Tests
+{
+    /// <summary>
+    /// The plug-in as the stand-in viewer starts it: its ribbon, model load, the photo of a
+    /// selected marker and the load-last button.
+    /// </summary>
+    public class PluginTests
+    {
+        [Fact]
+        public void OnLoadPutsSixControlsOnTheRibbonCaptionedFromLangEn()
+        {
+            using (var helpers = new Helpers())
+            {
+                var ribbon = helpers.Viewer.RibbonControls;
+                Assert.Equal(new[] { "Photography", "Load last", "Show picture", "Photo size", "Save moves", "Move markers" }, ribbon.Select(control => control.Text));
+                Assert.Equal("Move the selected markers", helpers.Viewer.Hints.GetToolTip(ribbon[5]));
+                Assert.All(ribbon.Where(control => !(control is CheckBox)), control => Assert.NotNull(((ButtonBase)control).Image));
+                Assert.True(((CheckBox)ribbon[2]).Checked);
+                Assert.Equal("Photo link", Localizer.linkPropertyName);
+            }
+        }
+
+        [Fact]
+        public void ModelLoadReadsTheSchemaAndThePath()
+        {
+            using (var helpers = new Helpers())
+            {
+                string model = helpers.Write("model.ifc", Helpers.MillimetreModel);
+                helpers.Viewer.LoadIfc(model);
+                Assert.Equal("IFC2X3", GlobalVariables.ifcVersion);
+                Assert.Equal(model, GlobalVariables.IfcFilePath);
+            }
+        }
+
+        [Fact]
+        public void SelectingAPhotoMarkerShowsItsPhoto()
+        {
+            using (var helpers = new Helpers())
+            {
+                string photo = helpers.Photo("a.jpg", 50.087);
+                helpers.Viewer.LoadIfc(helpers.Write("model.ifc", Helpers.PhotoModel(photo)));
+                helpers.Select("Photo");
+                Form2 preview = helpers.Open<Form2>();
+                Assert.True(preview.Visible);
+                Assert.Equal("Photo", preview.Text);
+                Assert.Equal(64, ((PictureBox)preview.Controls[0]).Image.Width);
+
+                helpers.Select("Site");
+                Assert.Empty(Application.OpenForms.OfType<Form2>());
+            }
+        }
+
+        [Fact]
+        public void LoadLastOpensTheLastFileThenAddsIt()
+        {
+            using (var helpers = new Helpers())
+            {
+                GlobalVariables.lastIfcFilePath = helpers.Write("last.ifc", Helpers.MillimetreModel);
+                Helpers.Click(helpers.Viewer.RibbonControls[1]);
+                Assert.Equal(new[] { GlobalVariables.lastIfcFilePath }, helpers.Viewer.Models.Select(model => model.Path));
+                Helpers.Click(helpers.Viewer.RibbonControls[1]);
+                Assert.Equal(2, helpers.Viewer.Models.Count);
+            }
+        }
+    }
+}
