@@ -213,11 +213,11 @@ namespace ifc_photo
 
             DataLine localPlacement = GetLinkedLine(objectPlacement);
 
-            string[] relativePlacementLinks = (string[])DataLine.ParseDataLineAttributes(localPlacement.Attributes)[1];
-            DataLine axis2Placement3D = GetLinkedLine(relativePlacementLinks[0]);
+            string relativePlacementLink = (string)DataLine.ParseDataLineAttributes(localPlacement.Attributes)[1];
+            DataLine axis2Placement3D = GetLinkedLine(relativePlacementLink);
 
-            string[] cartesianPointLinks = (string[])DataLine.ParseDataLineAttributes(axis2Placement3D.Attributes)[0];
-            DataLine cartesianPoint = GetLinkedLine(cartesianPointLinks[0]);
+            string cartesianPointLink = (string)DataLine.ParseDataLineAttributes(axis2Placement3D.Attributes)[0];
+            DataLine cartesianPoint = GetLinkedLine(cartesianPointLink);
 
             string[] cartesianPointValues = (string[])DataLine.ParseDataLineAttributes(cartesianPoint.Attributes)[0];
 
