@@ -151,7 +151,7 @@ END-ISO-10303-21;";
                         }
                         else if (answers.Count > 0)
                         {
-                            dialog.Controls.OfType<ComboBox>().First().Text = answers.Dequeue();
+                            dialog.Controls.OfType<ComboBox>().First(box => box.DropDownStyle == ComboBoxStyle.DropDown).Text = answers.Dequeue();
                             dialog.AcceptButton.PerformClick();
                         }
                         else
@@ -170,7 +170,6 @@ END-ISO-10303-21;";
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
-                form.Close();
                 form.Dispose();
             }
             Viewer.Dispose();
