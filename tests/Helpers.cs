@@ -108,7 +108,7 @@ END-ISO-10303-21;";
 
         private static Rational[] Degrees(double value)
         {
-            return new[] { new Rational(value * 1000000, true), new Rational(0, 1), new Rational(0, 1) };
+            return new[] { new Rational((uint)Math.Round(value * 1000000), 1000000), new Rational(0, 1), new Rational(0, 1) };
         }
 
         public void Select(params string[] names)
