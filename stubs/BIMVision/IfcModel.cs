@@ -59,7 +59,8 @@ namespace BIMVision
             {
                 List<string> attributes = line.Value.Value;
                 bool isProject = line.Value.Key == "IFCPROJECT";
-                bool isProduct = attributes.Count > 5 && Regex.IsMatch(attributes[0], @"^'[0-9A-Za-z_$]{22}'$") && Regex.IsMatch(attributes[5], @"^#\d+$");
+                bool isProduct = attributes.Count > 5 && Regex.IsMatch(attributes[0], @"^'[0-9A-Za-z_$]{22}'$")
+                    && lines.TryGetValue(References(attributes[5]).FirstOrDefault(), out var placement) && placement.Key.EndsWith("PLACEMENT");
                 if (isProject || isProduct)
                 {
                     var obj = new IfcObject { Id = new OBJECT_ID { id = nextId++ }, Model = this, Line = line.Key, Entity = line.Value.Key, GlobalId = Decode(attributes[0]), Name = attributes.Count > 2 ? Decode(attributes[2]) : "" };
