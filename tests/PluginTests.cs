@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using ImageMagick;
 using System.Windows.Forms;
 using Xunit;
 
@@ -51,6 +53,24 @@ namespace ifc_photo.Tests
 
                 helpers.Select("Site");
                 Assert.Empty(Application.OpenForms.OfType<Form2>());
+            }
+        }
+
+        [Fact]
+        public void AnAvifPhotoIsShrunkToThePreviewSizeThroughMagickNet()
+        {
+            using (var helpers = new Helpers())
+            {
+                string photo = Path.Combine(helpers.Folder, "a.avif");
+                using (var image = new MagickImage(MagickColors.Blue, 1200, 800))
+                {
+                    image.Write(photo, MagickFormat.Avif);
+                }
+                helpers.Viewer.LoadIfc(helpers.Write("model.ifc", Helpers.PhotoModel(photo)));
+                helpers.Select("Photo");
+                Form2 preview = helpers.Open<Form2>();
+                Assert.Equal(600, ((PictureBox)preview.Controls[0]).Image.Width);
+                Assert.Equal(600, preview.Width);
             }
         }
 
