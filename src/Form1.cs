@@ -107,7 +107,7 @@ namespace ifc_photo
         /// <summary>
         /// Sets the length unit with the IFC prefix, unit and coefficient that belong to it.
         /// </summary>
-        public static void SetLengthUnit(string lengthUnit)
+        private static void SetLengthUnit(string lengthUnit)
         {
             int index = Array.IndexOf(lengthUnits, lengthUnit);
             GlobalVariables.lengthUnit = lengthUnit;
@@ -126,7 +126,7 @@ namespace ifc_photo
             return value.HasValue ? value.Value.ToString(CultureInfo.InvariantCulture) : "";
         }
 
-        internal void ShowValues()
+        private void ShowValues()
         {
             pathTextBox.Text = GlobalVariables.selectedPath;
             sizeTextBox.Text = ShowNumber(GlobalVariables.userDefinedCubeLength);
@@ -148,7 +148,7 @@ namespace ifc_photo
         /// Writes the controls into GlobalVariables. A number field that doesn't parse shows
         /// nonValidNumberFormat, and then nothing is written.
         /// </summary>
-        internal bool ApplyValues()
+        private bool ApplyValues()
         {
             if (!TryReadNumber(sizeTextBox, out double size) || !TryReadNumber(hightTextBox, out double hight)
                 || !decimal.TryParse(transparencyTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal transparency)

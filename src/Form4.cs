@@ -28,7 +28,7 @@ namespace ifc_photo
 
         private void OffsetButtonClick(object sender, EventArgs e)
         {
-            if (!double.TryParse(xTextBox.Text, out double x) || !double.TryParse(yTextBox.Text, out double y) || !double.TryParse(zTextBox.Text, out double z))
+            if (!Form1.TryReadNumber(xTextBox, out double x) || !Form1.TryReadNumber(yTextBox, out double y) || !Form1.TryReadNumber(zTextBox, out double z))
             {
                 MessageBox.Show(Localizer.nonValidNumberFormat);
                 return;

@@ -59,20 +59,19 @@ END-ISO-10303-21;";
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "ifc_photo_tests", Guid.NewGuid().ToString("N"));
         public readonly Viewer Viewer = new Viewer();
-        public readonly MyPlugin Plugin;
 
         public Helpers()
         {
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "config"));
             Viewer.Show();
-            Plugin = (MyPlugin)Viewer.StartPlugin(typeof(Viewer).Assembly);
+            Viewer.StartPlugin(typeof(Viewer).Assembly);
         }
 
         public string Write(string name, string text)
         {
             string path = Path.Combine(Folder, name);
-            File.WriteAllText(path, text.Replace("\r\n", "\n"));
+            File.WriteAllText(path, text);
             return path;
         }
 
