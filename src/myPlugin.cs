@@ -283,7 +283,7 @@ namespace ifc_photo
                         // If all three fail, the user is asked to pick a folder.
                         GlobalVariables.imagePath = properties[imagePath].value.value_str;
                         // try load with full path
-                        string fullPath = Path.GetDirectoryName(GlobalVariables.ifcFilePath) + @"\\" + GlobalVariables.imagePath;
+                        string fullPath = Path.GetDirectoryName(GlobalVariables.ifcFilePath) + Path.DirectorySeparatorChar + GlobalVariables.imagePath;
                         if (!System.IO.File.Exists(fullPath))
                         {
                             // try load with relative path
@@ -291,7 +291,7 @@ namespace ifc_photo
                             if (!System.IO.File.Exists(fullPath))
                             {
                                 // try to search in default photo directory
-                                fullPath = GlobalVariables.selectedPath + @"\\" + Path.GetFileName(GlobalVariables.imagePath);
+                                fullPath = GlobalVariables.selectedPath + Path.DirectorySeparatorChar + Path.GetFileName(GlobalVariables.imagePath);
                                 if (!System.IO.File.Exists(fullPath))
                                 {
                                     MessageBox.Show(Localizer.selectPhotoDirectoryAlert);
@@ -300,7 +300,7 @@ namespace ifc_photo
                                         if (dialog.ShowDialog() == DialogResult.OK)
                                         {
                                             GlobalVariables.selectedPath = dialog.SelectedPath;
-                                            fullPath = GlobalVariables.selectedPath + @"\\" + Path.GetFileName(GlobalVariables.imagePath);
+                                            fullPath = GlobalVariables.selectedPath + Path.DirectorySeparatorChar + Path.GetFileName(GlobalVariables.imagePath);
 
                                             //replace link string
                                             Dictionary<string, string> photoLineContent2PhotoLineContent = new Dictionary<string, string>();
@@ -324,12 +324,12 @@ namespace ifc_photo
                                             // Every photo-link line in the model is pointed at the
                                             // newly chosen folder, keeping only each file's name.
                                             // For example, a link ending in img01.jpg becomes the
-                                            // chosen folder plus \img01.jpg.
+                                            // chosen folder, the platform's separator and img01.jpg.
                                             foreach (var photoLink in GetPhotoLinkLines(GetInterestLines(ifcString)))
                                             {
                                                 Match info = imageIdPropertyStatement.Match(photoLink);
                                                 var fileName = Path.GetFileName(info.Groups["link"].Value);
-                                                string newImagePhotoLink = GlobalVariables.selectedPath + "\\" + fileName;
+                                                string newImagePhotoLink = GlobalVariables.selectedPath + Path.DirectorySeparatorChar + fileName;
                                                 
                                                 string repairedLinkString = Form1.RepairLinkString(newImagePhotoLink);
 
@@ -342,7 +342,7 @@ namespace ifc_photo
                                                     string lineNumber = info.Groups["lineNumber"].Value;
                                                     string propertyName = info.Groups["propertyName"].Value;
 
-                                                    string result = "#" + lineNumber + @"=IFCPROPERTYSINGLEVALUE('" + propertyName + @"', $, IFCURIREFERENCE('" + repairedLinkString + @"'), $);";
+                                                    string result = "#" + lineNumber + @"=IFCPROPERTYSINGLEVALUE('" + propertyName + @"',$,IFCURIREFERENCE('" + repairedLinkString + @"'),$);";
                                                     return result;
                                                 });
 
@@ -362,7 +362,7 @@ namespace ifc_photo
 
                                             // Open photo windows are closed before the reload,
                                             // because they refer to objects of the model about to
-                                            // be replaced.
+                                            // be replaced. A new one shows the photo after it.
                                             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                                             {
                                                 if (form is Form2)
@@ -374,6 +374,10 @@ namespace ifc_photo
                                             }
 
                                             api.LoadIfc(ifcPath);
+                                            form2 = new Form2();
+                                            form2.Text = GlobalVariables.imageName;
+                                            GlobalVariables.form2 = form2;
+                                            imageLoader = new ImageLoader(form2);
                                         }
                                     }
                                 }
@@ -563,13 +567,13 @@ namespace ifc_photo
                     ImageLoader imageLoader = new ImageLoader(form2);
 
                     // try load with full path
-                    string fullPath = Path.GetDirectoryName(GlobalVariables.ifcFilePath) + GlobalVariables.imagePath;
+                    string fullPath = Path.GetDirectoryName(GlobalVariables.ifcFilePath) + Path.DirectorySeparatorChar + GlobalVariables.imagePath;
                     // This search tries the photo folder before the link as written, unlike the
                     // order used in onSelectionChange.
                     if (!System.IO.File.Exists(fullPath))
                     {
                         // try to search in default photo directory
-                        fullPath = GlobalVariables.selectedPath + @"\" + Path.GetFileName(GlobalVariables.imagePath);
+                        fullPath = GlobalVariables.selectedPath + Path.DirectorySeparatorChar + Path.GetFileName(GlobalVariables.imagePath);
                         if (!System.IO.File.Exists(fullPath))
                         {
                             // try load with relative path
@@ -582,7 +586,7 @@ namespace ifc_photo
                                     if (dialog.ShowDialog() == DialogResult.OK)
                                     {
                                         GlobalVariables.selectedPath = dialog.SelectedPath;
-                                        fullPath = GlobalVariables.selectedPath + @"\" + Path.GetFileName(GlobalVariables.imagePath);
+                                        fullPath = GlobalVariables.selectedPath + Path.DirectorySeparatorChar + Path.GetFileName(GlobalVariables.imagePath);
                                     }
                                 }
                             }

@@ -114,7 +114,9 @@ namespace ifc_photo.Tests
         {
             using (var helpers = new Helpers())
             {
-                helpers.Viewer.LoadIfc(helpers.Write("model.ifc", Helpers.PhotoModel(helpers.Photo("a.jpg", 50))));
+                string photo = helpers.Photo("a.jpg", 50);
+                GlobalVariables.selectedPath = Path.GetDirectoryName(photo);
+                helpers.Viewer.LoadIfc(helpers.Write("model.ifc", Helpers.PhotoModel(photo)));
                 helpers.Select("Photo");
                 var showPicture = (CheckBox)helpers.Viewer.RibbonControls[2];
                 Helpers.Click(showPicture);
@@ -124,6 +126,7 @@ namespace ifc_photo.Tests
                 Helpers.Click(showPicture);
                 Assert.True(showPicture.Checked);
                 Assert.True(helpers.Open<Form2>().Visible);
+                Assert.Equal(64, ((PictureBox)helpers.Open<Form2>().Controls[0]).Image.Width);
             }
         }
 

@@ -42,19 +42,25 @@ DATA;
 ";
 
         /// <summary>
-        /// The millimetre model with one marker named Photo, whose first property links the photo.
+        /// The millimetre model with a marker per photo, named Photo, Photo 2, ..., whose first
+        /// property links the photo.
         /// </summary>
-        public static string PhotoModel(string photoPath)
+        public static string PhotoModel(params string[] photoPaths)
         {
-            return ModelData + @"#30=IFCCARTESIANPOINT((100.,200.,300.));
-#31=IFCAXIS2PLACEMENT3D(#30,$,$);
-#32=IFCLOCALPLACEMENT(#19,#31);
-#33=IFCBUILDINGELEMENTPROXY('3hQBAVPOr5VxhS3Jl0O47h',$,'Photo',$,$,#32,$,$,$);
-#34=IFCPROPERTYSINGLEVALUE('Photo link',$,IFCURIREFERENCE('" + Form1.RepairLinkString(photoPath) + @"'),$);
-#35=IFCPROPERTYSET('1hQBAVPOr5VxhS3Jl0O47h',$,'IFC Photo',$,(#34));
-#36=IFCRELDEFINESBYPROPERTIES('0hQBAVPOr5VxhS3Jl0O47h',$,$,$,(#33),#35);
-ENDSEC;
-END-ISO-10303-21;";
+            string markers = "";
+            for (int i = 0; i < photoPaths.Length; i++)
+            {
+                int id = 30 + 10 * i;
+                markers += $@"#{id}=IFCCARTESIANPOINT((100.,200.,300.));
+#{id + 1}=IFCAXIS2PLACEMENT3D(#{id},$,$);
+#{id + 2}=IFCLOCALPLACEMENT(#19,#{id + 1});
+#{id + 3}=IFCBUILDINGELEMENTPROXY('3hQBAVPOr5VxhS3Jl0O4{i}h',$,'{(i == 0 ? "Photo" : "Photo " + (i + 1))}',$,$,#{id + 2},$,$,$);
+#{id + 4}=IFCPROPERTYSINGLEVALUE('Photo link',$,IFCURIREFERENCE('{Form1.RepairLinkString(photoPaths[i])}'),$);
+#{id + 5}=IFCPROPERTYSET('1hQBAVPOr5VxhS3Jl0O4{i}h',$,'IFC Photo',$,(#{id + 4}));
+#{id + 6}=IFCRELDEFINESBYPROPERTIES('0hQBAVPOr5VxhS3Jl0O4{i}h',$,$,$,(#{id + 3}),#{id + 5});
+";
+            }
+            return ModelData + markers + "ENDSEC;\nEND-ISO-10303-21;";
         }
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "ifc_photo_tests", Guid.NewGuid().ToString("N"));
@@ -129,8 +135,8 @@ END-ISO-10303-21;";
         }
 
         /// <summary>
-        /// Runs the action; each file dialog it opens gets the next path, and each message box is
-        /// closed. Gives the texts of the message boxes.
+        /// Runs the action; each file or folder dialog it opens gets the next path, and each message
+        /// box is closed. Gives the texts of the message boxes.
         /// </summary>
         public static List<string> Answer(Action action, params string[] paths)
         {
@@ -150,7 +156,15 @@ END-ISO-10303-21;";
                         }
                         else if (answers.Count > 0)
                         {
-                            dialog.Controls.OfType<ComboBox>().First(box => box.DropDownStyle == ComboBoxStyle.DropDown).Text = answers.Dequeue();
+                            var folders = dialog.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(dialog) as FolderBrowserDialog;
+                            if (folders != null)
+                            {
+                                folders.SelectedPath = answers.Dequeue();
+                            }
+                            else
+                            {
+                                dialog.Controls.OfType<ComboBox>().First(box => box.DropDownStyle == ComboBoxStyle.DropDown).Text = answers.Dequeue();
+                            }
                             dialog.AcceptButton.PerformClick();
                         }
                         else

@@ -57,6 +57,32 @@ namespace ifc_photo.Tests
         }
 
         [Fact]
+        public void MovedPhotosAreRelinkedToTheFolderChosenEachTime()
+        {
+            using (var helpers = new Helpers())
+            {
+                string folder = Path.GetDirectoryName(helpers.Photo("a.jpg", 50));
+                helpers.Photo("b.jpg", 50);
+                GlobalVariables.selectedPath = folder;
+                string model = helpers.Write("model.ifc", Helpers.PhotoModel(Path.Combine(folder, "a.jpg"), Path.Combine(folder, "b.jpg")));
+                helpers.Viewer.LoadIfc(model);
+                foreach (string marker in new[] { "Photo", "Photo 2" })
+                {
+                    string moved = Path.Combine(helpers.Folder, "photos of " + marker);
+                    Directory.Move(folder, moved);
+                    folder = moved;
+                    Assert.Equal(new[] { "Select the photo folder.", "IFC file saved: " + model }, Helpers.Answer(() => helpers.Select(marker), folder));
+                    Assert.Equal(new[]
+                    {
+                        "#34=IFCPROPERTYSINGLEVALUE('Photo link',$,IFCURIREFERENCE('" + folder + "/a.jpg'),$);",
+                        "#44=IFCPROPERTYSINGLEVALUE('Photo link',$,IFCURIREFERENCE('" + folder + "/b.jpg'),$);"
+                    }, IfcWriter.GetPhotoLinkLines(IfcWriter.GetInterestLines(File.ReadAllText(model))));
+                    Assert.Equal(64, ((PictureBox)helpers.Open<Form2>().Controls[0]).Image.Width);
+                }
+            }
+        }
+
+        [Fact]
         public void AnAvifPhotoIsShrunkToThePreviewSizeThroughMagickNet()
         {
             using (var helpers = new Helpers())
