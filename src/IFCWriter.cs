@@ -218,9 +218,9 @@ namespace ifc_photo
         }
 
         /// <summary>
-        /// Sets GlobalVariables.unitCoefficient to model units per metre: 1000 for MILLI and 100
-        /// for CENTI, so 2500 mm / 1000 = 2.5 m. Metre ("$", empty prefix group) and other prefixes
-        /// leave the value as it was.
+        /// Sets GlobalVariables.unitCoefficient to model units per metre: 1000 for MILLI, 100 for
+        /// CENTI and 1 for metres ("$", empty prefix group), so 2500 mm / 1000 = 2.5 m. Other
+        /// prefixes leave the value as it was.
         /// </summary>
         public static void GetLengthUnitCoefficient(Dictionary<string, List<string>> interestLines)
         {
@@ -239,12 +239,14 @@ namespace ifc_photo
                     string prefix = siUnitMatch.Groups["prefix"].Value;
                     string unit = siUnitMatch.Groups["unit"].Value;
 
-                    // Every matching line is applied in order, so the last MILLI or CENTI length
-                    // unit wins.
+                    // Every matching line is applied in order, so the last MILLI, CENTI or metre
+                    // length unit wins.
                     if (prefix == "MILLI")
                         GlobalVariables.unitCoefficient = 1000;
                     else if (prefix == "CENTI")
                         GlobalVariables.unitCoefficient = 100;
+                    else if (prefix == "")
+                        GlobalVariables.unitCoefficient = 1;
                 }
             }
 

@@ -131,11 +131,12 @@ namespace ifc_photo.Tests
         }
 
         [Fact]
-        public void MovedMarkersAreSavedAtTheirNewPoint()
+        public void MovedMarkersAreSavedAtTheirNewPointInTheModelsUnit()
         {
             using (var helpers = new Helpers())
             {
-                helpers.Viewer.LoadIfc(helpers.Write("model.ifc", Helpers.PhotoModel(helpers.Photo("a.jpg", 50))));
+                string photo = helpers.Photo("a.jpg", 50);
+                helpers.Viewer.LoadIfc(helpers.Write("model.ifc", Helpers.PhotoModel(photo)));
                 helpers.Select("Photo");
                 Helpers.Click(helpers.Viewer.RibbonControls[5]);
                 Form4 form = helpers.Open<Form4>();
@@ -148,6 +149,14 @@ namespace ifc_photo.Tests
                 Assert.Equal(new[] { "IFC file saved: " + copy }, Helpers.Answer(() => Helpers.Click(helpers.Viewer.RibbonControls[4]), copy));
                 Assert.Contains("#30=IFCCARTESIANPOINT((350,-800,300));", File.ReadAllLines(copy));
                 Assert.Equal(copy, GlobalVariables.lastIfcFilePath);
+
+                helpers.Viewer.LoadIfc(helpers.Write("metres.ifc", Helpers.PhotoModel(photo).Replace(".MILLI.", "$")));
+                helpers.Select("Photo");
+                form.yTextBox.Text = "0";
+                Helpers.Click(form.offsetButton);
+                copy = Path.Combine(helpers.Folder, "moved metres.ifc");
+                Helpers.Answer(() => Helpers.Click(helpers.Viewer.RibbonControls[4]), copy);
+                Assert.Contains("#30=IFCCARTESIANPOINT((100.25,200,300));", File.ReadAllLines(copy));
             }
         }
 
