@@ -168,7 +168,7 @@ namespace ifc_photo
             {
                 // This is a substring test, so "IFCBUILDING" also admits every entity name
                 // beginning with it.
-                if (line.Contains("IFCSIUNIT") || line.Contains("IFCUNITASSIGNMENT") || line.Contains("IFCBUILDING") || line.Contains("IFCSITE") || line.Contains("IFCLOCALPLACEMENT") || line.Contains("IFCAXISTOPLACEMENT3D"))
+                if (line.Contains("IFCSIUNIT") || line.Contains("IFCUNITASSIGNMENT") || line.Contains("IFCBUILDING") || line.Contains("IFCSITE") || line.Contains("IFCLOCALPLACEMENT") || line.Contains("IFCAXIS2PLACEMENT3D"))
                 {
                     yield return line;
                 }
@@ -197,7 +197,7 @@ namespace ifc_photo
         /// </summary>
         public static void GetRelCoordValues(string ifcFilePath)
         {
-            GlobalVariables.ifcFileDataLines = GetFileDataLines(GlobalVariables.IfcFilePath);
+            GlobalVariables.ifcFileDataLines = GetFileDataLines(ifcFilePath);
 
             // Every data line is parsed once and grouped by entity name. GetLinkedLine searches
             // this index.

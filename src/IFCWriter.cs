@@ -18,8 +18,8 @@ namespace ifc_photo
         /// <returns>The dictionary of lines of interest</returns>
         public static Dictionary<string, List<string>> GetInterestLines(string ifcData)
         {
-            // Splits only on Environment.NewLine, and empty lines are kept.
-            string[] lines = ifcData.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            // Splits on CRLF or LF line ends, and empty lines are kept.
+            string[] lines = ifcData.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
             Dictionary<string, string> referenceDict = new Dictionary<string, string>();
 
@@ -99,7 +99,7 @@ namespace ifc_photo
             string cartesianPointLine = "";
 
             // regex for the IFCSITE -lines
-            Regex siteRegex = new Regex(@"#\d+=IFCSITE\('(?<guid>\w+)',[^,]+,[^,]+,[^,]*,[^,]*,#(?<localPlacement>\d+),[^,]+,[^,]*,.*\);", RegexOptions.IgnoreCase);
+            Regex siteRegex = new Regex(@"#\d+=IFCSITE\('(?<guid>[\w$]+)',[^,]+,[^,]+,[^,]*,[^,]*,#(?<localPlacement>\d+),[^,]+,[^,]*,.*\);", RegexOptions.IgnoreCase);
 
             // regex for the ifclocalplacement -line that links to the ifcaxis2placement3d -line
             Regex localPlacementRegex = new Regex(@"#(?<lineNumber>\d+)=IFCLOCALPLACEMENT\([^,]+,#(?<axis2Placement>\d+)\);", RegexOptions.IgnoreCase);
@@ -297,7 +297,7 @@ namespace ifc_photo
         public static List<string> ReplaceLines(string ifcData, Dictionary<string, string> replacements)
         {
             // Keys must equal whole trimmed lines, and text inside a line is never replaced.
-            string[] lines = ifcData.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            string[] lines = ifcData.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
             // create a new list to hold the replaced lines
             List<string> replacedLines = new List<string>();

@@ -50,9 +50,10 @@ namespace ifc_photo.Tests
                 Assert.Equal(new[] { "IFC file saved: " + file }, Helpers.Answer(() => Helpers.Click(form.saveToIfcButton), file));
                 Assert.Equal(file, GlobalVariables.lastIfcFilePath);
 
+                GlobalVariables.IfcFilePath = helpers.Write("other.ifc", Helpers.MillimetreModel);
+                IfcFileReader.GetRelCoordValues(file);
                 GlobalVariables.IfcFilePath = file;
                 IfcFileReader.GetUnits();
-                IfcFileReader.GetRelCoordValues(file);
                 Assert.Equal("mm", GlobalVariables.lengthUnit);
                 Assert.Equal(new double[] { 0, 0, 0 }, new[] { GlobalVariables.relCoordX, GlobalVariables.relCoordY, GlobalVariables.relCoordZ });
                 var interestLines = IfcWriter.GetInterestLines(File.ReadAllText(file));
