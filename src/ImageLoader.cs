@@ -82,8 +82,9 @@ namespace ifc_photo
             else
             {
                 form.Height = maxSize + 30;
-                // Uses the padded height, so a 3000x4000 image at 800 gives 830 high and 622 wide.
-                form.Width = (image.Width * form.Height) / image.Height;
+                // Width follows the height without the padding, so a 3000x4000 image at 800 gives
+                // 830 high and 600 wide.
+                form.Width = (image.Width * (form.Height - 30)) / image.Height;
             }
         }
     }

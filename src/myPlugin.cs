@@ -393,8 +393,8 @@ namespace ifc_photo
                     }
                     else
                     {
-                        form2.Close();
-                        form2.Dispose();
+                        form2?.Close();
+                        form2?.Dispose();
                     }
                 }
                 catch (Exception e)
@@ -516,7 +516,7 @@ namespace ifc_photo
         }
         /// <summary>
         /// Toggles the photo view. Turning it off closes every open photo window; turning it on
-        /// reuses the shared Form2 or creates one.
+        /// reuses the shared Form2 unless it has been closed, or creates one.
         /// </summary>
         private void ShowPictureCheckboxClick()
         {
@@ -544,7 +544,7 @@ namespace ifc_photo
                 }
                 if (isButtonDown)
                 {
-                    if (GlobalVariables.form2 != null)
+                    if (GlobalVariables.form2 != null && !GlobalVariables.form2.IsDisposed)
                     {
                         form2 = GlobalVariables.form2;
                     }

@@ -127,6 +127,12 @@ namespace ifc_photo.Tests
                 Assert.True(showPicture.Checked);
                 Assert.True(helpers.Open<Form2>().Visible);
                 Assert.Equal(64, ((PictureBox)helpers.Open<Form2>().Controls[0]).Image.Width);
+
+                helpers.Select("Site");
+                Assert.Empty(Application.OpenForms.OfType<Form2>());
+                Helpers.Click(showPicture);
+                Helpers.Click(showPicture);
+                Assert.True(helpers.Open<Form2>().Visible);
             }
         }
 
