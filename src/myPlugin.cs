@@ -643,6 +643,7 @@ namespace ifc_photo
                 if (selectedIds is null || selectedIds.Length == 0)
                 {
                     MessageBox.Show(Localizer.selectObjectAlert);
+                    return;
                 }
                 else {
                     selectedId = selectedIds[0];
@@ -665,7 +666,6 @@ namespace ifc_photo
                     {
                         // Získej vybranou cestu k souboru
                         GlobalVariables.lastIfcFilePath = dialog.FileName;
-                        MessageBox.Show(Localizer.ifcFileSavedMessage + ": " + GlobalVariables.lastIfcFilePath);
                     }
                     else
                     {
@@ -733,6 +733,7 @@ namespace ifc_photo
                 List<string> lines2write = ReplaceLines(ifcString, photoPoint2LinesNew);
                 // Zapiš řetězec do nového souboru
                 File.WriteAllLines(GlobalVariables.lastIfcFilePath, lines2write);
+                MessageBox.Show(Localizer.ifcFileSavedMessage + ": " + GlobalVariables.lastIfcFilePath);
             }
             catch (Exception e)
             {
