@@ -96,12 +96,12 @@ namespace ifc_photo
                                 {
 
                                     string prefix = (string)attributes[2];
-                                    string uni = (string)attributes[3];
-                                    if (prefix == ".MILLI." && uni == ".METRE.")
+                                    string unitName = (string)attributes[3];
+                                    if (prefix == ".MILLI." && unitName == ".METRE.")
                                         unit = "mm";
-                                    else if (prefix == ".CENTI." && uni == ".METRE.")
+                                    else if (prefix == ".CENTI." && unitName == ".METRE.")
                                         unit = "cm";
-                                    else if (prefix == "$" && uni == ".METRE.")
+                                    else if (prefix == "$" && unitName == ".METRE.")
                                         unit = "m";
 
                                 }

@@ -185,29 +185,29 @@ namespace ifc_photo
 
                     // get the axis2placement line from the ifc data
                     string axis2Placement = "";
-                    foreach (string interestLine2 in interestLines["ifclocalplacement"])
+                    foreach (string localPlacementLine in interestLines["ifclocalplacement"])
                     {
-                        if (interestLine2.Contains("#" + localPlacement + "="))
+                        if (localPlacementLine.Contains("#" + localPlacement + "="))
                         {
-                            axis2Placement = localPlacementRegex.Match(interestLine2).Groups["axis2Placement"].Value;
+                            axis2Placement = localPlacementRegex.Match(localPlacementLine).Groups["axis2Placement"].Value;
                         }
                     }
 
                     // get the cartesianpoint line from the ifc data
-                    foreach (string interestLine3 in interestLines["ifcaxis2placement3d"])
+                    foreach (string axis2PlacementLine in interestLines["ifcaxis2placement3d"])
                     {
-                        if (interestLine3.Contains("#" + axis2Placement + "="))
+                        if (axis2PlacementLine.Contains("#" + axis2Placement + "="))
                         {
-                            cartesianPoint = axis2Placement3DRegex.Match(interestLine3).Groups["cartesianPoint"].Value;
+                            cartesianPoint = axis2Placement3DRegex.Match(axis2PlacementLine).Groups["cartesianPoint"].Value;
                         }
                     }
 
                     // get the cartesianpoint line from the ifc data
-                    foreach (string interestLine4 in interestLines["ifccartesianpoint"])
+                    foreach (string pointLine in interestLines["ifccartesianpoint"])
                     {
-                        if (interestLine4.Contains("#" + cartesianPoint + "="))
+                        if (pointLine.Contains("#" + cartesianPoint + "="))
                         {
-                            cartesianPointLine = interestLine4;
+                            cartesianPointLine = pointLine;
                         }
                     }
                 }
@@ -262,16 +262,16 @@ namespace ifc_photo
         {
             // Matches only a property with "$" description, an IFCURIREFERENCE value and "$" unit.
             // Other value types are skipped.
-            Regex proxyRegex = new Regex(@"#(?<lineNumber>\d+)=IFCPROPERTYSINGLEVALUE\('(?<propertyName>[^']*)',\$\s*,\s*IFCURIREFERENCE\('(?<link>[^']*)'\),\$\);", RegexOptions.IgnoreCase);
+            Regex photoLinkRegex = new Regex(@"#(?<lineNumber>\d+)=IFCPROPERTYSINGLEVALUE\('(?<propertyName>[^']*)',\$\s*,\s*IFCURIREFERENCE\('(?<link>[^']*)'\),\$\);", RegexOptions.IgnoreCase);
             List<string> photoLinkLines = new List<string>();
             // loop thru the ifcpropertysinglevalue lines to get the photo link data
             foreach (string interestLine in interestLines["ifcpropertysinglevalue"])
             {
-                Match proxyMatch = proxyRegex.Match(interestLine);
-                if (proxyMatch.Success)
+                Match photoLinkMatch = photoLinkRegex.Match(interestLine);
+                if (photoLinkMatch.Success)
                 {
-                    string propertyName = proxyMatch.Groups["propertyName"].Value;
-                    string link = proxyMatch.Groups["link"].Value;
+                    string propertyName = photoLinkMatch.Groups["propertyName"].Value;
+                    string link = photoLinkMatch.Groups["link"].Value;
 
                     // check if the property name is the same as in the localizer.linkpropertyname
                     if (propertyName == Localizer.linkPropertyName)

@@ -228,7 +228,7 @@ namespace ifc_photo
                     bool containsImage = false;
                     // Starts at 2 but is overwritten whenever a link is found. It is only read
                     // when containsImage is true.
-                    int imagePath = 2;
+                    int imagePropertyIndex = 2;
                     // The first property whose text contains a known image extension is taken as
                     // the photo link. The check is case-insensitive because the value is
                     // lowercased first. Later matches are ignored.
@@ -240,7 +240,7 @@ namespace ifc_photo
                             || value.Contains(".png") || value.Contains(".gif"))
                         {
                             containsImage = true;
-                            imagePath = i;
+                            imagePropertyIndex = i;
                             break;
                         }
                     }
@@ -281,13 +281,13 @@ namespace ifc_photo
                         // The stored link is tried in order: relative to the model file's folder,
                         // then as written, then by file name inside the last chosen photo folder.
                         // If all three fail, the user is asked to pick a folder.
-                        GlobalVariables.imagePath = properties[imagePath].value.value_str;
+                        GlobalVariables.imagePath = properties[imagePropertyIndex].value.value_str;
                         // try load with full path
                         string fullPath = Path.GetDirectoryName(GlobalVariables.ifcFilePath) + Path.DirectorySeparatorChar + GlobalVariables.imagePath;
                         if (!System.IO.File.Exists(fullPath))
                         {
                             // try load with relative path
-                            fullPath = properties[imagePath].value.value_str;
+                            fullPath = properties[imagePropertyIndex].value.value_str;
                             if (!System.IO.File.Exists(fullPath))
                             {
                                 // try to search in default photo directory
@@ -303,12 +303,12 @@ namespace ifc_photo
                                             fullPath = GlobalVariables.selectedPath + Path.DirectorySeparatorChar + Path.GetFileName(GlobalVariables.imagePath);
 
                                             //replace link string
-                                            Dictionary<string, string> photoLineContent2PhotoLineContent = new Dictionary<string, string>();
+                                            Dictionary<string, string> photoLinkLine2NewLine = new Dictionary<string, string>();
                                             // Matches a single-value property whose value is an
                                             // IFCURIREFERENCE. It captures the entity number, the
                                             // property name and the link text, so only the link
                                             // part is rewritten.
-                                            Regex imageIdPropertyStatement = new Regex(@"#(?<lineNumber>\d+)=IFCPROPERTYSINGLEVALUE\('(?<propertyName>[^']*)',\$\s*,\s*IFCURIREFERENCE\('(?<link>[^']*)'\),\$\);", RegexOptions.IgnoreCase);
+                                            Regex photoLinkRegex = new Regex(@"#(?<lineNumber>\d+)=IFCPROPERTYSINGLEVALUE\('(?<propertyName>[^']*)',\$\s*,\s*IFCURIREFERENCE\('(?<link>[^']*)'\),\$\);", RegexOptions.IgnoreCase);
 
                                             OBJECT_ID[] currentSelectedIds = api.GetSelected();
                                             OBJECT_ID selectedId = default(OBJECT_ID);
@@ -327,8 +327,8 @@ namespace ifc_photo
                                             // chosen folder, the platform's separator and img01.jpg.
                                             foreach (var photoLink in GetPhotoLinkLines(GetInterestLines(ifcString)))
                                             {
-                                                Match info = imageIdPropertyStatement.Match(photoLink);
-                                                var fileName = Path.GetFileName(info.Groups["link"].Value);
+                                                Match photoLinkMatch = photoLinkRegex.Match(photoLink);
+                                                var fileName = Path.GetFileName(photoLinkMatch.Groups["link"].Value);
                                                 string newImagePhotoLink = GlobalVariables.selectedPath + Path.DirectorySeparatorChar + fileName;
                                                 
                                                 string repairedLinkString = Form1.RepairLinkString(newImagePhotoLink);
@@ -337,10 +337,10 @@ namespace ifc_photo
                                                 // of the earlier Match. The entity number and
                                                 // property name stay the same and only the URI
                                                 // changes.
-                                                string replacePhotoLine = imageIdPropertyStatement.Replace(photoLink, match =>
+                                                string replacePhotoLine = photoLinkRegex.Replace(photoLink, match =>
                                                 {
-                                                    string lineNumber = info.Groups["lineNumber"].Value;
-                                                    string propertyName = info.Groups["propertyName"].Value;
+                                                    string lineNumber = photoLinkMatch.Groups["lineNumber"].Value;
+                                                    string propertyName = photoLinkMatch.Groups["propertyName"].Value;
 
                                                     string result = "#" + lineNumber + @"=IFCPROPERTYSINGLEVALUE('" + propertyName + @"',$,IFCURIREFERENCE('" + repairedLinkString + @"'),$);";
                                                     return result;
@@ -349,10 +349,10 @@ namespace ifc_photo
                                                 // The dictionary is keyed by the exact original line
                                                 // text, so ReplaceLines can swap whole lines.
                                                 // Identical duplicate lines collapse into one entry.
-                                                photoLineContent2PhotoLineContent[photoLink] = replacePhotoLine;
+                                                photoLinkLine2NewLine[photoLink] = replacePhotoLine;
                                             }
                                             
-                                            List<string> lines2write = ReplaceLines(ifcString, photoLineContent2PhotoLineContent);
+                                            List<string> lines2write = ReplaceLines(ifcString, photoLinkLine2NewLine);
                                             // This overwrites the loaded model file in place. The
                                             // viewer then reloads it so the new links take effect.
                                             File.WriteAllLines(ifcPath, lines2write);
@@ -682,10 +682,10 @@ namespace ifc_photo
                         // objects named exactly "Photo" are moved.
                         var properties = api.GetProperties2(obj, 0);
                         string globalId = properties[0].value.value_str;
-                        string name1 = properties[3].value.value_str;
+                        string objectName = properties[3].value.value_str;
                         string photoLine = "";
 
-                        if (name1 == "Photo")
+                        if (objectName == "Photo")
                         {
                             // This is the cartesian point line of the marker's placement, looked
                             // up by GlobalId.
