@@ -79,8 +79,7 @@ namespace ifc_photo
         {
             // Writes no spaces around "=" and ends with "\n" alone, so a parsed line is not
             // reproduced byte for byte.
-            string newLine = String.Format("#{0}={1}({2});\n", line.LineNumber, line.Entity, line.Attributes);
-            return newLine;
+            return String.Format("#{0}={1}({2});\n", line.LineNumber, line.Entity, line.Attributes);
         }
     }
 

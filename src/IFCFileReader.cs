@@ -52,8 +52,7 @@ namespace ifc_photo
             Match headMatch = headPattern.Match(fileContent);
             if (headMatch.Success)
             {
-                string filteredSection = headMatch.Groups[1].Value.Trim();
-                return filteredSection;
+                return headMatch.Groups[1].Value.Trim();
             }
             else
             {

@@ -21,23 +21,6 @@ namespace ifc_photo
             // Splits on CRLF or LF line ends, and empty lines are kept.
             string[] lines = ifcData.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
-            Dictionary<string, string> referenceDict = new Dictionary<string, string>();
-
-            // regex for the IFCBUILDINGELEMENTPROXY lines
-            Regex proxyRegex = new Regex(@"#\d+=IFCBUILDINGELEMENTPROXY\('(?<guid>\w+)',[^,]+,[^,]+,[^,]*,[^,]*,#(\d+),[^,]+,[^,]*,.*\);", RegexOptions.IgnoreCase);
-
-            // regex for the ifclocalplacement -line that links to the ifcaxis2placement3d -line
-            Regex localPlacementRegex = new Regex(@"#(?<lineNumber>\d+)=IFCLOCALPLACEMENT\([^,]+,#(?<axis2Placement>\d+)\);", RegexOptions.IgnoreCase);
-
-            // regex for the ifcaxis2placement3d -line
-            Regex axis2Placement3DRegex = new Regex(@"#(?<lineNumber>\d+)=IFCAXIS2PLACEMENT3D\(#(?<cartesianPoint>\d+),[^,]+,[^,]+\);", RegexOptions.IgnoreCase);
-
-            // regex for the ifccartesianpoint -line
-            Regex cartesianPointRegex = new Regex(@"#(?<lineNumber>\d+)=IFCCARTESIANPOINT\(\(\s*(?<x>-?\d+\.?\d*),\s*(?<y>-?\d+\.?\d*),\s*(?<z>-?\d+\.?\d*)\s*\)\);", RegexOptions.IgnoreCase);
-
-            // regex for lines containing photo links in ifcpropertysinglevalue -lines
-            Regex propertySingleValueRegex = new Regex(@"#(?<lineNumber>\d+)=IFCPROPERTYSINGLEVALUE\('(?<propertyName>[^']*)',\$\s*,\s*IFCURIREFERENCE\('([^']*)'\),\$\);", RegexOptions.IgnoreCase);
-
             // initialize the dictionary that holds the lines of interest -lines
             Dictionary<string, List<string>> interestLines = new Dictionary<string, List<string>>()
             {
@@ -107,14 +90,10 @@ namespace ifc_photo
             // regex for the ifcaxis2placement3d -line
             Regex axis2Placement3DRegex = new Regex(@"#(?<lineNumber>\d+)=IFCAXIS2PLACEMENT3D\(#(?<cartesianPoint>\d+),[^,]+,[^,]+\);", RegexOptions.IgnoreCase);
 
-            // regex for the ifccartesianpoint -line
-            Regex cartesianPointRegex = new Regex(@"#(?<lineNumber>\d+)=IFCCARTESIANPOINT\(\(\s*(?<x>-?\d+\.?\d*),\s*(?<y>-?\d+\.?\d*),\s*(?<z>-?\d+\.?\d*)\s*\)\);", RegexOptions.IgnoreCase);
-
             // get the site line from the ifc data
             Match siteMatch = siteRegex.Match(interestLines["ifcsite"][0]);
             if (siteMatch.Success)
             {
-                string guid = siteMatch.Groups["guid"].Value;
                 string localPlacement = siteMatch.Groups["localPlacement"].Value;
 
                 // get the axis2placement line from the ifc data
@@ -171,9 +150,6 @@ namespace ifc_photo
 
             // regex for the ifcaxis2placement3d -line
             Regex axis2Placement3DRegex = new Regex(@"#(?<lineNumber>\d+)=IFCAXIS2PLACEMENT3D\(#(?<cartesianPoint>\d+),[^,]+,[^,]+\);", RegexOptions.IgnoreCase);
-
-            // regex for the ifccartesianpoint -line
-            Regex cartesianPointRegex = new Regex(@"#(?<lineNumber>\d+)=IFCCARTESIANPOINT\(\(\s*(?<x>-?\d+\.?\d*),\s*(?<y>-?\d+\.?\d*),\s*(?<z>-?\d+\.?\d*)\s*\)\);", RegexOptions.IgnoreCase);
 
             // find the ifcbuildingelementproxy line that has the guidString
             foreach (string interestLine in interestLines["ifcbuildingelementproxy"])
@@ -271,7 +247,6 @@ namespace ifc_photo
                 if (photoLinkMatch.Success)
                 {
                     string propertyName = photoLinkMatch.Groups["propertyName"].Value;
-                    string link = photoLinkMatch.Groups["link"].Value;
 
                     // check if the property name is the same as in the localizer.linkpropertyname
                     if (propertyName == Localizer.linkPropertyName)

@@ -213,14 +213,12 @@ namespace ifc_photo
                 OBJECT_ID projectId = api.GetProject(selectedIds[0]);
                 GlobalVariables.ifcFilePath = api.GetProjectPath(projectId);
 
-                string selectedDir = Path.GetDirectoryName(GlobalVariables.selectedPath);
                 try
                 {
-                    var selectedIds2 = api.GetSelected();
                     var selCount = api.GetSelectedCount();
                     
-                    var objInfo = api.GetObjectInfo(selectedIds2[0]);
-                    var properties = api.GetProperties2(selectedIds2[0], 1);
+                    var objInfo = api.GetObjectInfo(selectedIds[0]);
+                    var properties = api.GetProperties2(selectedIds[0], 1);
                     
                     GlobalVariables.imageName = objInfo.name;
                     api.SetButtonState(photoSizeButton, true, false);
@@ -248,7 +246,7 @@ namespace ifc_photo
                     // Markers are shown only when exactly one object is picked, one of its
                     // properties holds an image file extension, its name contains "Photo" and the
                     // show-picture checkbox is down. Other selections go to the else branch.
-                    if ((selCount) == 1 & containsImage && objInfo.name.Contains("Photo") && (isButtonDown))
+                    if (selCount == 1 && containsImage && objInfo.name.Contains("Photo") && isButtonDown)
                     {
                         // open Form2 and edit it
 
@@ -259,10 +257,9 @@ namespace ifc_photo
                         // retitled rather than opening a second viewer.
                         foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                         {
-                            if (form is Form2)
+                            if (form is Form2 frm)
                             {
                                 form2IsOpen = true;
-                                Form2 frm = (Form2)form;
                                 frm.Text = GlobalVariables.imageName;
                                 GlobalVariables.form2 = frm;
                             }
@@ -311,12 +308,11 @@ namespace ifc_photo
                                             Regex photoLinkRegex = new Regex(@"#(?<lineNumber>\d+)=IFCPROPERTYSINGLEVALUE\('(?<propertyName>[^']*)',\$\s*,\s*IFCURIREFERENCE\('(?<link>[^']*)'\),\$\);", RegexOptions.IgnoreCase);
 
                                             OBJECT_ID[] currentSelectedIds = api.GetSelected();
-                                            OBJECT_ID selectedId = default(OBJECT_ID);
                                             while (currentSelectedIds is null || currentSelectedIds.Length == 0)
                                             {
                                                 MessageBox.Show(Localizer.selectObjectAlert);
                                             }
-                                            selectedId = currentSelectedIds[0];
+                                            OBJECT_ID selectedId = currentSelectedIds[0];
                                             OBJECT_ID currentProjectId = api.GetProject(selectedId);
 
                                             string ifcPath = api.GetProjectPath(currentProjectId);
@@ -342,8 +338,7 @@ namespace ifc_photo
                                                     string lineNumber = photoLinkMatch.Groups["lineNumber"].Value;
                                                     string propertyName = photoLinkMatch.Groups["propertyName"].Value;
 
-                                                    string result = "#" + lineNumber + @"=IFCPROPERTYSINGLEVALUE('" + propertyName + @"',$,IFCURIREFERENCE('" + repairedLinkString + @"'),$);";
-                                                    return result;
+                                                    return "#" + lineNumber + @"=IFCPROPERTYSINGLEVALUE('" + propertyName + @"',$,IFCURIREFERENCE('" + repairedLinkString + @"'),$);";
                                                 });
 
                                                 // The dictionary is keyed by the exact original line
@@ -561,7 +556,6 @@ namespace ifc_photo
                     // The model path is read again here because the selection handler may not have
                     // run since the model was loaded.
                     GlobalVariables.ifcFilePath = api.GetLoadedIfcPath();
-                   string selectedDir = Path.GetDirectoryName(GlobalVariables.ifcFilePath);
 
 
                     ImageLoader imageLoader = new ImageLoader(form2);
@@ -711,9 +705,8 @@ namespace ifc_photo
                                 y += offset.y * GlobalVariables.unitCoefficient;
                                 z += offset.z * GlobalVariables.unitCoefficient;
 
-                                var result = string.Format("#{0}=IFCCARTESIANPOINT(({1},{2},{3}));",
+                                return string.Format("#{0}=IFCCARTESIANPOINT(({1},{2},{3}));",
                                     match.Groups["lineNumber"].Value, x, y, z);
-                                return result;
                             });
 
                             // Keyed by the original line text; ReplaceLines swaps each such line
