@@ -53,12 +53,12 @@ namespace ifc_photo
 
         public static Form2 form2 { get; set; }
 
+        public static string lastIfcFilePath { get; set; }
+
         /// <summary>
         /// Both ifcFilePath and IfcFilePath exist; they are distinct properties and assigning one
         /// does not update the other.
         /// </summary>
-        public static string lastIfcFilePath { get; set; }
-
         public static string ifcFilePath { get; set; }
 
         public static string pluginPath { get; set; }
