@@ -629,7 +629,7 @@ namespace ifc_photo
             System.Globalization.CultureInfo.DefaultThreadCurrentCulture = customCulture;
             System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = customCulture;
             OBJECT_ID[] allObjects = api.GetAllObjects();
-            var photoPoint2LinesNew = new Dictionary<string, string>();
+            var photoPointLine2NewLine = new Dictionary<string, string>();
             try
             {
                 OBJECT_ID[] selectedIds = api.GetSelected();
@@ -711,7 +711,7 @@ namespace ifc_photo
 
                             // Keyed by the original line text; ReplaceLines swaps each such line
                             // for the moved one.
-                            photoPoint2LinesNew[photoLine] = photoLineNew;
+                            photoPointLine2NewLine[photoLine] = photoLineNew;
 
                         }
                     }
@@ -723,7 +723,7 @@ namespace ifc_photo
                     }
                     
                 }
-                List<string> lines2write = ReplaceLines(ifcString, photoPoint2LinesNew);
+                List<string> lines2write = ReplaceLines(ifcString, photoPointLine2NewLine);
                 // Zapiš řetězec do nového souboru
                 File.WriteAllLines(GlobalVariables.lastIfcFilePath, lines2write);
                 MessageBox.Show(Localizer.ifcFileSavedMessage + ": " + GlobalVariables.lastIfcFilePath);
