@@ -21,13 +21,11 @@ namespace ifc_photo
         /// </summary>
         public static string GetSettingsPath()
         {
-            string configFile = ConfigFile;
-
-            if (File.Exists(configFile))
+            if (File.Exists(ConfigFile))
             {
                 try
                 {
-                    var configJson = File.ReadAllText(configFile);
+                    var configJson = File.ReadAllText(ConfigFile);
                     var config = JsonConvert.DeserializeObject<Dictionary<string, string>>(configJson);
                     // A missing "settingsFilePath" key throws here and is logged, giving null just
                     // like a missing or unreadable file.
